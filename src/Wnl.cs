@@ -18,7 +18,7 @@ namespace MELVODEX {
                     while (reader.Read() && xItems.Count() < _qty) {
 
                         if (reader.NodeType == XmlNodeType.Element) {
-                            if (reader.Name == _element) {
+                            while (reader.NodeType == XmlNodeType.Element && reader.Name == _element && xItems.Count() < _qty) {
                                 XElement el = XNode.ReadFrom(reader) as XElement;
                                 if (el != null) {
                                     xItems.Add(el);
