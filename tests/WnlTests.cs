@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -62,7 +63,7 @@ namespace MELVODEX.Tests {
         }
 
         static string Feed(params string[] items) {
-            return "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><title>feed</title>" + string.Join("", items) + "</channel></rss>";
+            return "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel>" + string.Join("", items) + "</channel></rss>";
         }
 
         static List<XElement> Items(params string[] items) {
@@ -83,10 +84,12 @@ namespace MELVODEX.Tests {
             return text.Split(new[] { part }, StringSplitOptions.None).Length - 1;
         }
 
-        static string[] Pages(string html) {
+        // Every div is closed, and each newsPage holds the given number of articles.
+        static void AssertPages(string html, params int[] articles) {
             Assert.Equal(Count(html, "<div"), Count(html, "</div>"));
             Assert.EndsWith("</div><div id=\"paging\" class=\"text-center\"></div>", html);
-            return html.Split(new[] { "<div class=\"newsPage\" >" }, StringSplitOptions.None);
+            string[] pages = html.Split(new[] { "<div class=\"newsPage\" >" }, StringSplitOptions.None);
+            Assert.Equal(articles, Array.ConvertAll(pages, page => Count(page, "<article class=\"post\">")).Skip(1));
         }
 
         public WnlTests() {
@@ -161,10 +164,7 @@ namespace MELVODEX.Tests {
             List<XElement> items = Items(Item(1, "News,Sports", true), Item(2, "a", false), Item(3, "b", false), Item(4, "c", false), Item(5, "d", false));
             string html = InPage(() => new Wnl.kingNews().displayNews(items, "all"));
             Assert.StartsWith("<div class=\"news\"><div class=\"newsPage\" >", html);
-            string[] pages = Pages(html);
-            Assert.Equal(3, pages.Length);
-            Assert.Equal(4, Count(pages[1], "<article class=\"post\">"));
-            Assert.Equal(1, Count(pages[2], "<article class=\"post\">"));
+            AssertPages(html, 4, 1);
             Assert.Contains("<a href=\"http://example.test/1?a=1&amp;b=2\" class=\"transicion\">Title 1 &amp; more</a>", html);
             Assert.Contains("<img src=\"http://img.test/1.jpg\" class=\"img-responsive\" alt=\"Title 1 &amp; more\">", html);
             Assert.Contains("<p><b>text 1</b></p>", html);
@@ -172,8 +172,7 @@ namespace MELVODEX.Tests {
             Assert.Contains("<a class=\"nw_cat\" href=\"#\">News</a>, <a class=\"nw_cat\" href=\"#\">Sports</a>.", html);
             Assert.Equal(html, InPage(() => new Wnl.kingNews().displayNews(items, "All")));
 
-            string four = InPage(() => new Wnl.kingNews().displayNews(items.GetRange(0, 4), "all"));
-            Assert.Equal(2, Pages(four).Length);
+            AssertPages(InPage(() => new Wnl.kingNews().displayNews(items.GetRange(0, 4), "all")), 4);
         }
 
         [Fact]
@@ -181,10 +180,7 @@ namespace MELVODEX.Tests {
             List<XElement> items = Items(Item(1, "News,Sports", true), Item(2, "sports", false), Item(3, "Arts", false),
                 Item(4, "Sports", false), Item(5, "Sports", false), Item(6, "sports", false));
             string html = InPage(() => new Wnl.kingNews().displayNews(items, "Sports"));
-            string[] pages = Pages(html);
-            Assert.Equal(3, pages.Length);
-            Assert.Equal(4, Count(pages[1], "<article class=\"post\">"));
-            Assert.Equal(1, Count(pages[2], "<article class=\"post\">"));
+            AssertPages(html, 4, 1);
             Assert.DoesNotContain("Title 3 ", html);
             Assert.Contains("Title 2 &amp; more", html);
             Assert.Equal("<div class=\"news\"></div><div id=\"paging\" class=\"text-center\"></div>",
