@@ -166,7 +166,7 @@ namespace MELVODEX {
                 author = childNodeValue("author");
                 category = childNodeValue("category");
                 pubDate = childNodeValue("pubDate");
-                pubDate = monthyear;
+                pubDate = elementExists("pubDate") ? monthyear : pubDate;
                 media = item.Element(yahooMediaNS + "content");
                 if (hasMedia) {
                     murl = media.Attribute("url") != null ? media.Attribute("url").Value : "murl";

@@ -128,7 +128,8 @@ namespace MELVODEX.Tests {
 
         [Fact]
         public void YahooRssItem_ReadsFieldsDatesAndMedia_WithFallbacks() {
-            List<XElement> items = Items(Item(1, "News,Sports", true), "<item><title>bare</title><pubDate>2026-01-05</pubDate></item>");
+            List<XElement> items = Items(Item(1, "News,Sports", true), "<item><title>bare</title><pubDate>2026-01-05</pubDate></item>",
+                "<item><title>undated</title></item>");
             Wnl.YahooRssItem full = new Wnl.YahooRssItem(items[0]);
             Assert.Equal("Title 1 & more", full.title);
             Assert.Equal("<b>text 1</b>", full.description);
@@ -157,6 +158,7 @@ namespace MELVODEX.Tests {
             Assert.Equal("category", bare.childNodeValue("category"));
             Assert.True(bare.elementExists("title"));
             Assert.False(bare.elementExists("link"));
+            Assert.Equal("pubDate", new Wnl.YahooRssItem(items[2]).pubDate);
         }
 
         [Fact]
